@@ -1,5 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Data.SqlClient;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
 using SMART.Common.DTO;
 using Xunit;
 
@@ -65,4 +69,25 @@ namespace FedrampService.Tests
         }
     }
 
+    /// <summary>
+    /// The mails that the SMTP server started by ./run test delivered into FEDRAMP_MAIL_DIR, with
+    /// their quoted-printable text decoded.
+    /// </summary>
+    internal static class Mailbox
+    {
+        private static readonly string folder = Path.Combine(Environment.GetEnvironmentVariable("FEDRAMP_MAIL_DIR"), "new");
+
+        public static void Clear()
+        {
+            foreach (string file in Directory.GetFiles(folder))
+            {
+                File.Delete(file);
+            }
+        }
+
+        public static List<string> Read()
+        {
+            return Directory.GetFiles(folder).Select(file => Regex.Replace(File.ReadAllText(file), "=\r?\n", "").Replace("=3D", "=")).ToList();
+        }
+    }
 }

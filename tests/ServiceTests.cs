@@ -18,6 +18,7 @@ namespace FedrampService.Tests
         public void ACycleDisablesExactlyTheAccountsPastTheirLimits()
         {
             Db.Reset(60, 120, "N");
+            Mailbox.Clear();
             DateTime now = DateTime.Now;
             Db.AddUser("temp-old", "Temporary", now.AddMinutes(-61), "USER");
             Db.AddUser("temp-new", "Temporary", now.AddMinutes(-59), "USER");
@@ -42,6 +43,7 @@ namespace FedrampService.Tests
             Assert.Equal(30, status.ServiceIntervelSec);
             Assert.Equal(5, status.DownCount);
             Assert.InRange(model.GetTimeDiff(status.LastUpdateDatetimeStamp).TotalSeconds, 0, 10);
+            Assert.Empty(Mailbox.Read());
         }
 
         [Fact]

@@ -531,7 +531,7 @@ namespace Model
                 // The logo is loaded from resource\HECMLogoxl.png under the application base
                 // directory. If the file is missing, the exception is caught below and no mail is
                 // sent.
-                System.Drawing.Image image = System.Drawing.Image.FromFile(AppDomain.CurrentDomain.BaseDirectory + "\\resource\\HECMLogoxl.png");
+                System.Drawing.Image image = System.Drawing.Image.FromFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "resource", "HECMLogoxl.png"));
                 ImageConverter converter = new ImageConverter();
                 LinkedResource resa = new LinkedResource(new MemoryStream((Byte[])converter.ConvertTo(image, typeof(Byte[])))); ;
                 // This ContentId must match the cid:myImageID reference written by
@@ -541,6 +541,9 @@ namespace Model
                 resa.TransferEncoding = System.Net.Mime.TransferEncoding.Base64;
                 alternateView.LinkedResources.Add(resa);
                 mailMessage.AlternateViews.Add(alternateView);
+                // Mono's SmtpClient drops the linked logo when a lone alternate view is all the
+                // message holds; an empty body makes it send the view with its resources.
+                mailMessage.Body = "";
                 mailMessage.BodyEncoding = System.Text.Encoding.UTF8;
                 mailMessage.DeliveryNotificationOptions = DeliveryNotificationOptions.OnFailure;
                 client.Send(mailMessage);
@@ -646,7 +649,7 @@ namespace Model
                 stringBuilder.Append("<br/><br/>");
 
                 AlternateView alternateView = AlternateView.CreateAlternateViewFromString(AddHeaderandFooter(stringBuilder.ToString()), null, MediaTypeNames.Text.Html);
-                System.Drawing.Image image = System.Drawing.Image.FromFile(AppDomain.CurrentDomain.BaseDirectory + "\\resource\\HECMLogoxl.png");
+                System.Drawing.Image image = System.Drawing.Image.FromFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "resource", "HECMLogoxl.png"));
                 ImageConverter converter = new ImageConverter();
                 LinkedResource resa = new LinkedResource(new MemoryStream((Byte[])converter.ConvertTo(image, typeof(Byte[])))); ;
                 resa.ContentId = "myImageID";
@@ -654,6 +657,9 @@ namespace Model
                 resa.TransferEncoding = System.Net.Mime.TransferEncoding.Base64;
                 alternateView.LinkedResources.Add(resa);
                 mailMessage.AlternateViews.Add(alternateView);
+                // Mono's SmtpClient drops the linked logo when a lone alternate view is all the
+                // message holds; an empty body makes it send the view with its resources.
+                mailMessage.Body = "";
                 mailMessage.BodyEncoding = System.Text.Encoding.UTF8;
                 mailMessage.DeliveryNotificationOptions = DeliveryNotificationOptions.OnFailure;
                 client.Send(mailMessage);
