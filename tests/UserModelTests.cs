@@ -22,12 +22,12 @@ namespace FedrampService.Tests
             Db.AddUser("admin", "Temporary", stamp, "ADMIN");
             Db.AddUser("perm", "Permanent", stamp, "USER");
             Db.AddUser("superadmin", "Permanent", stamp, "SUPERADMIN");
-            Db.AddUser("gone", "Temporary", stamp, "USER");
-            model.DisableUser("gone");
+            Db.AddUser("o'gone", "Temporary", stamp, "USER");
+            model.DisableUser("o'gone");
 
             Assert.Equal(new[] { "emergency", "mixed", "temp" }, model.GetTempLoginId().Select(user => user.LoginId).OrderBy(id => id));
             Assert.Equal(new[] { "perm" }, model.GetRegLoginId());
-            Assert.Equal("Disable", Db.Status("gone"));
+            Assert.Equal("Disable", Db.Status("o'gone"));
             Assert.Equal(new[] { "admin@example.com", "mixed@example.com", "superadmin@example.com" }, model.GetReceiverList().OrderBy(mail => mail));
         }
 
