@@ -8,7 +8,6 @@ namespace FedrampService.DTO
     /// </summary>
     public class ServiceStatusTableDTO
     {
-        public string ServiceName { get; set; }
         public int DownCount { get; set; }
         public DateTime LastUpdateDatetimeStamp { get; set; }
         public int ServiceIntervelSec { get; set; }

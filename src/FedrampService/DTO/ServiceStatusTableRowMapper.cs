@@ -9,7 +9,6 @@ namespace FedrampService.DTO
         public ServiceStatusTableDTO MapRow(SqlDataReader reader)
         {
             ServiceStatusTableDTO dto = new ServiceStatusTableDTO();
-            dto.ServiceName = ValidationUtility.ToString(reader["SERVICE_NAME"]);
             dto.DownCount = ValidationUtility.ToInteger(reader["DOWN_COUNT"].ToString());
             dto.LastUpdateDatetimeStamp = ValidationUtility.ToDateTime(reader["LAST_UPDATE_DATETIME_STAMP"].ToString());
             dto.ServiceIntervelSec = ValidationUtility.ToInteger(reader["SERVICE_INTERVEL_SEC"].ToString());
