@@ -1,6 +1,8 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using Model;
 using SMART.Common.DTO;
 using Xunit;
@@ -12,7 +14,7 @@ namespace FedrampService.Tests
         private readonly UserModel model = new UserModel();
 
         [Fact]
-        public void UserListsLeaveOutAccountsHoldingOnlyAdminRoles()
+        public void UserListsLeaveOutAccountsHoldingAnAdminRole()
         {
             Db.Reset(60, 120, "N");
             DateTime stamp = DateTime.Now;
@@ -22,13 +24,26 @@ namespace FedrampService.Tests
             Db.AddUser("admin", "Temporary", stamp, "ADMIN");
             Db.AddUser("perm", "Permanent", stamp, "USER");
             Db.AddUser("superadmin", "Permanent", stamp, "SUPERADMIN");
-            Db.AddUser("o'gone", "Temporary", stamp, "USER");
-            model.DisableUser("o'gone");
+            Db.AddUser("perm-mixed", "Permanent", stamp, "SUPERADMIN", "USER");
+            Db.AddUser("o'gone", "Temporary", stamp.AddDays(-9), "USER");
+            // A day-first culture must not change the stamp that DisableUser writes.
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("en-GB");
+            try
+            {
+                model.DisableUser("o'gone");
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
 
-            Assert.Equal(new[] { "emergency", "mixed", "temp" }, model.GetTempLoginId().Select(user => user.LoginId).OrderBy(id => id));
+            Assert.Equal(new[] { "emergency", "temp" }, model.GetTempLoginId().Select(user => user.LoginId).OrderBy(id => id));
             Assert.Equal(new[] { "perm" }, model.GetRegLoginId());
             Assert.Equal("Disable", Db.Status("o'gone"));
-            Assert.Equal(new[] { "admin@example.com", "mixed@example.com", "superadmin@example.com" }, model.GetReceiverList().OrderBy(mail => mail));
+            DateTime disabledAt = Convert.ToDateTime(Db.Scalar("select LAST_UPDATE_DATETIME_STAMP from USER_MASTER where LOGIN_ID = @p0", "o'gone"), CultureInfo.InvariantCulture);
+            Assert.InRange(model.GetTimeDiff(disabledAt).TotalSeconds, 0, 10);
+            Assert.Equal(new[] { "admin@example.com", "mixed@example.com", "perm-mixed@example.com", "superadmin@example.com" }, model.GetReceiverList().OrderBy(mail => mail));
         }
 
         [Fact]

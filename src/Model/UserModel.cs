@@ -144,15 +144,14 @@ namespace Model
         }
 
         /// <summary>
-        /// Only ACTIVE Temporary or Emergency accounts linked to at least one non-admin role are
-        /// returned. A user who has both an admin role and another role still matches, because the
-        /// filter is on role rows and not on users.
+        /// Only ACTIVE Temporary or Emergency accounts linked to at least one non-admin role and to
+        /// no admin role are returned.
         /// </summary>
         public List<UserDTO> GetTempLoginId()
         {
             log.Debug("UserModel GetTempLoginId() Start");
             List<UserDTO> UserList = new List<UserDTO>();
-            string query = "Select LOGIN_ID, EMAIL_ID, LAST_UPDATE_DATETIME_STAMP from USER_MASTER where [ACCOUNT_TYPE] in ('Temporary', 'Emergency') and [STATUS] = 'ACTIVE' AND ID IN (SELECT USER_ID FROM ROLE_USER_DETAIL WHERE role_ID NOT IN (SELECT ID FROM ROLE_MASTER WHERE ROLE_NAME IN ('SUPERADMIN', 'ADMIN')))";
+            string query = "Select LOGIN_ID, EMAIL_ID, LAST_UPDATE_DATETIME_STAMP from USER_MASTER where [ACCOUNT_TYPE] in ('Temporary', 'Emergency') and [STATUS] = 'ACTIVE' AND ID IN (SELECT USER_ID FROM ROLE_USER_DETAIL WHERE role_ID NOT IN (SELECT ID FROM ROLE_MASTER WHERE ROLE_NAME IN ('SUPERADMIN', 'ADMIN'))) AND ID NOT IN (SELECT USER_ID FROM ROLE_USER_DETAIL WHERE role_ID IN (SELECT ID FROM ROLE_MASTER WHERE ROLE_NAME IN ('SUPERADMIN', 'ADMIN')))";
 
             using (System.Data.SqlClient.SqlConnection tmpCon = this.OpenConnection())
             {
@@ -180,7 +179,7 @@ namespace Model
         {
             log.Debug("UserModel GetRegLoginId() Start");
             List<string> RegLoginIdList = new List<string>();
-            string query = "Select LOGIN_ID from USER_MASTER where [ACCOUNT_TYPE] = 'Permanent' AND [STATUS] = 'ACTIVE' AND ID IN (SELECT USER_ID FROM ROLE_USER_DETAIL WHERE role_ID NOT IN (SELECT ID FROM ROLE_MASTER WHERE ROLE_NAME IN ('SUPERADMIN', 'ADMIN')))";
+            string query = "Select LOGIN_ID from USER_MASTER where [ACCOUNT_TYPE] = 'Permanent' AND [STATUS] = 'ACTIVE' AND ID IN (SELECT USER_ID FROM ROLE_USER_DETAIL WHERE role_ID NOT IN (SELECT ID FROM ROLE_MASTER WHERE ROLE_NAME IN ('SUPERADMIN', 'ADMIN'))) AND ID NOT IN (SELECT USER_ID FROM ROLE_USER_DETAIL WHERE role_ID IN (SELECT ID FROM ROLE_MASTER WHERE ROLE_NAME IN ('SUPERADMIN', 'ADMIN')))";
 
             string LoginId = "";
             using (System.Data.SqlClient.SqlConnection tmpCon = this.OpenConnection())
@@ -285,10 +284,7 @@ namespace Model
         public void DisableUser(string loginId)
         {
             log.Debug("UserModel DisableUser() Start");
-            // The timestamp is formatted by DateTime.ToString under the current culture and sent
-            // as a string literal, so SQL Server has to parse it in that culture's format. The
-            // login id itself goes through SQLUtility.getString, as the other lookups here do.
-            string query = "Update USER_MASTER set Status='Disable', Last_Update_DateTime_Stamp= '" + System.DateTime.Now + "' where LOGIN_ID=" + SQLUtility.getString(loginId);
+            string query = "Update USER_MASTER set Status='Disable', Last_Update_DateTime_Stamp= " + SQLUtility.getDateTime(System.DateTime.Now) + " where LOGIN_ID=" + SQLUtility.getString(loginId);
 
             base.ExecuteUpdate(query);
             log.Debug("UserModel DisableUser() End");
