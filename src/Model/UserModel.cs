@@ -533,7 +533,7 @@ namespace Model
                 // This ContentId must match the cid:myImageID reference written by
                 // AddHeaderandFooter, or the logo will not render.
                 resa.ContentId = "myImageID";
-                resa.ContentType.MediaType = "image/jpeg";
+                resa.ContentType.MediaType = "image/png";
                 resa.TransferEncoding = System.Net.Mime.TransferEncoding.Base64;
                 alternateView.LinkedResources.Add(resa);
                 mailMessage.AlternateViews.Add(alternateView);
@@ -548,9 +548,14 @@ namespace Model
             catch (Exception ex)
             {
                 log.Error("Exception during SendInfoMailService-->>", ex);
-                // If this insert also fails, the exception escapes the method, because this catch
-                // has no inner guard, unlike the per-user variant.
-                InsertMsLog("Exception", "Mail does not sent due to sender is not authenticated.");
+                try
+                {
+                    InsertMsLog("Exception", "Mail does not sent due to sender is not authenticated.");
+                }
+                catch (DatabaseException e)
+                {
+                    log.Error(e);
+                }
             }
         }
 
@@ -611,9 +616,10 @@ namespace Model
         }
 
         /// <summary>
-        /// Sends one notice to a single disabled user. Any status value other than "Temporary" gets
-        /// the permanent-account wording. Failures are logged and recorded and never thrown, so one
-        /// bad address does not stop the remaining users.
+        /// Sends one notice to a single disabled user. "Temporary" and "PermanentNeverLoggedIn" get
+        /// their own wording; any other status value gets the permanent-account wording for the
+        /// last login. Failures are logged and recorded and never thrown, so one bad address does
+        /// not stop the remaining users.
         /// </summary>
         public void SendInfoMailServicetoUsers(UserDTO UserDetail, string status, int DisableTime)
         {
@@ -637,6 +643,10 @@ namespace Model
                 {
                     stringBuilder.Append("As you are the temporary user, you are added in our system at " + UserDetail.LastUpdateDateTimeString + " which exceeds the temporary time limit (i.e. " + DisableTime + " minutes). So you have been disabled in OPTIAM.<br/>");
                 }
+                else if (status == "PermanentNeverLoggedIn")
+                {
+                    stringBuilder.Append("As you are the permanent user, you are added in our system at " + UserDetail.LastUpdateDateTimeString + " and have not logged in since then, which exceeds the permanent time limit (i.e. " + DisableTime + " minutes). So you have been disabled in OPTIAM.<br/>");
+                }
                 else
                 {
                     stringBuilder.Append("As you are the permanent user, your last login time ( " + UserDetail.LastUpdateDateTimeString + " ) in our system exceeds the permanent time limit ( i.e. " + DisableTime + " minutes). So you have been disabled in OPTIAM.<br/>");
@@ -649,7 +659,7 @@ namespace Model
                 ImageConverter converter = new ImageConverter();
                 LinkedResource resa = new LinkedResource(new MemoryStream((Byte[])converter.ConvertTo(image, typeof(Byte[])))); ;
                 resa.ContentId = "myImageID";
-                resa.ContentType.MediaType = "image/jpeg";
+                resa.ContentType.MediaType = "image/png";
                 resa.TransferEncoding = System.Net.Mime.TransferEncoding.Base64;
                 alternateView.LinkedResources.Add(resa);
                 mailMessage.AlternateViews.Add(alternateView);
@@ -703,7 +713,7 @@ namespace Model
                     int DisableTime = this.GetPermanentUserDisableTime();
                     foreach (UserDTO user in userList)
                     {
-                        this.SendInfoMailServicetoUsers(user, "Permanent", DisableTime);
+                        this.SendInfoMailServicetoUsers(user, "PermanentNeverLoggedIn", DisableTime);
                     }
                 }
 
