@@ -529,7 +529,7 @@ namespace Model
                 // sent.
                 System.Drawing.Image image = System.Drawing.Image.FromFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "resource", "HECMLogoxl.png"));
                 ImageConverter converter = new ImageConverter();
-                LinkedResource resa = new LinkedResource(new MemoryStream((Byte[])converter.ConvertTo(image, typeof(Byte[])))); ;
+                LinkedResource resa = new LinkedResource(new MemoryStream((Byte[])converter.ConvertTo(image, typeof(Byte[]))));
                 // This ContentId must match the cid:myImageID reference written by
                 // AddHeaderandFooter, or the logo will not render.
                 resa.ContentId = "myImageID";
@@ -657,7 +657,7 @@ namespace Model
                 AlternateView alternateView = AlternateView.CreateAlternateViewFromString(AddHeaderandFooter(stringBuilder.ToString()), null, MediaTypeNames.Text.Html);
                 System.Drawing.Image image = System.Drawing.Image.FromFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "resource", "HECMLogoxl.png"));
                 ImageConverter converter = new ImageConverter();
-                LinkedResource resa = new LinkedResource(new MemoryStream((Byte[])converter.ConvertTo(image, typeof(Byte[])))); ;
+                LinkedResource resa = new LinkedResource(new MemoryStream((Byte[])converter.ConvertTo(image, typeof(Byte[]))));
                 resa.ContentId = "myImageID";
                 resa.ContentType.MediaType = "image/png";
                 resa.TransferEncoding = System.Net.Mime.TransferEncoding.Base64;
