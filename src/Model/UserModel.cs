@@ -697,8 +697,7 @@ namespace Model
             {
                 if (DisabledDetail.ContainsKey("TempUser"))
                 {   
-                    List<UserDTO> userList = new List<UserDTO>();
-                    userList = (List<UserDTO>)DisabledDetail["TempUser"];
+                    List<UserDTO> userList = (List<UserDTO>)DisabledDetail["TempUser"];
                     int DisableTime = this.GetUserDisableTime();
                     foreach (UserDTO user in userList)
                     {
@@ -708,8 +707,7 @@ namespace Model
 
                 if (DisabledDetail.ContainsKey("RegUserWithLastUpdateTime"))
                 {
-                    List<UserDTO> userList = new List<UserDTO>();
-                    userList = (List<UserDTO>)DisabledDetail["RegUserWithLastUpdateTime"];
+                    List<UserDTO> userList = (List<UserDTO>)DisabledDetail["RegUserWithLastUpdateTime"];
                     int DisableTime = this.GetPermanentUserDisableTime();
                     foreach (UserDTO user in userList)
                     {
@@ -719,8 +717,7 @@ namespace Model
 
                 if (DisabledDetail.ContainsKey("RegUserWithCreateTime"))
                 {
-                    List<UserDTO> userList = new List<UserDTO>();
-                    userList = (List<UserDTO>)DisabledDetail["RegUserWithCreateTime"];
+                    List<UserDTO> userList = (List<UserDTO>)DisabledDetail["RegUserWithCreateTime"];
 
                     int DisableTime = this.GetPermanentUserDisableTime();
                     foreach (UserDTO user in userList)
