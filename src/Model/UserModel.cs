@@ -529,13 +529,13 @@ namespace Model
                 // sent.
                 System.Drawing.Image image = System.Drawing.Image.FromFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "resource", "HECMLogoxl.png"));
                 ImageConverter converter = new ImageConverter();
-                LinkedResource resa = new LinkedResource(new MemoryStream((Byte[])converter.ConvertTo(image, typeof(Byte[]))));
+                LinkedResource logoResource = new LinkedResource(new MemoryStream((Byte[])converter.ConvertTo(image, typeof(Byte[]))));
                 // This ContentId must match the cid:myImageID reference written by
                 // AddHeaderandFooter, or the logo will not render.
-                resa.ContentId = "myImageID";
-                resa.ContentType.MediaType = "image/png";
-                resa.TransferEncoding = System.Net.Mime.TransferEncoding.Base64;
-                alternateView.LinkedResources.Add(resa);
+                logoResource.ContentId = "myImageID";
+                logoResource.ContentType.MediaType = "image/png";
+                logoResource.TransferEncoding = System.Net.Mime.TransferEncoding.Base64;
+                alternateView.LinkedResources.Add(logoResource);
                 mailMessage.AlternateViews.Add(alternateView);
                 // Mono's SmtpClient drops the linked logo when a lone alternate view is all the
                 // message holds; an empty body makes it send the view with its resources.
@@ -657,11 +657,11 @@ namespace Model
                 AlternateView alternateView = AlternateView.CreateAlternateViewFromString(AddHeaderandFooter(stringBuilder.ToString()), null, MediaTypeNames.Text.Html);
                 System.Drawing.Image image = System.Drawing.Image.FromFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "resource", "HECMLogoxl.png"));
                 ImageConverter converter = new ImageConverter();
-                LinkedResource resa = new LinkedResource(new MemoryStream((Byte[])converter.ConvertTo(image, typeof(Byte[]))));
-                resa.ContentId = "myImageID";
-                resa.ContentType.MediaType = "image/png";
-                resa.TransferEncoding = System.Net.Mime.TransferEncoding.Base64;
-                alternateView.LinkedResources.Add(resa);
+                LinkedResource logoResource = new LinkedResource(new MemoryStream((Byte[])converter.ConvertTo(image, typeof(Byte[]))));
+                logoResource.ContentId = "myImageID";
+                logoResource.ContentType.MediaType = "image/png";
+                logoResource.TransferEncoding = System.Net.Mime.TransferEncoding.Base64;
+                alternateView.LinkedResources.Add(logoResource);
                 mailMessage.AlternateViews.Add(alternateView);
                 // Mono's SmtpClient drops the linked logo when a lone alternate view is all the
                 // message holds; an empty body makes it send the view with its resources.
